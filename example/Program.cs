@@ -19,6 +19,7 @@ run.levels.Add(new Level { name = "Level - Manor" });
 run.UpdateLevel("Level - Manor", 0, false);
 new GameObject("cctv").transform.position = new Vector3(12, 3, -7);
 new LevelGenerator().GenerateDone();
+Console.WriteLine($"Level monitor stands at {plugin.itemDmgMonitorScriptLevel.transform.position}, beside the CCTV");
 
 PlayerAvatar alice = Spawn.Player("Alice", new Vector3(0, 0, 0)), bob = Spawn.Player("Bob", new Vector3(30, 0, 0));
 PlayerAvatar.instance = alice;

@@ -58,7 +58,7 @@ namespace UnityEngine
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, null);
     }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Transform
     {
@@ -150,7 +150,7 @@ namespace UnityEngine
     /// <summary>The host's side of the engine: the frames it runs and the scenes it loads.</summary>
     public static class EngineLoop
     {
-        public static float time;
+        static float time;
         static readonly List<(MonoBehaviour owner, IEnumerator routine, float due)> routines = new();
 
         internal static void Run(MonoBehaviour owner, IEnumerator routine)
