@@ -46,11 +46,11 @@ clock.physGrabObject.DestroyPhysGrabObjectRPC();
 
 // a Huntsman's hurt collider hits Alice; an Upscream launches Bob, who crashes
 var bite = new GameObject("Hurt Collider").AddComponent<HurtCollider>();
-bite.enemyHost = Spawn.Enemy("Huntsman", new Vector3(1, 0, 0));
+bite.enemyHost = Spawn.Enemy("Huntsman");
 bite.playerDamage = 25;
 bite.PlayerHurt(alice);
 var upscream = new GameObject("Upscream Anim").AddComponent<EnemyUpscreamAnim>();
-upscream.enemy = Spawn.Enemy("Upscream", new Vector3(28, 0, 0));
+upscream.enemy = Spawn.Enemy("Upscream");
 upscream.controller = upscream.gameObject.AddComponent<EnemyUpscream>();
 upscream.controller.targetPlayer = bob;
 upscream.AttackImpulse();

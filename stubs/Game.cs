@@ -318,11 +318,10 @@ public static class Spawn
         return detector;
     }
 
-    public static Enemy Enemy(string name, Vector3 position)
+    public static Enemy Enemy(string name)
     {
         var parent = new GameObject(name).AddComponent<EnemyParent>();
         parent.enemyName = name;
-        parent.transform.position = position;
         parent.Enemy = parent.gameObject.AddComponent<Enemy>();
         parent.Enemy.EnemyParent = parent;
         EnemyDirector.instance.enemiesSpawned.Add(parent);

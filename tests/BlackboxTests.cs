@@ -256,7 +256,7 @@ public class PlayerDamageTests
     public void AnUpscreamsLaunch_RecordsTheCrashAsItsTumbleHit()
     {
         EnemyUpscreamAnim upscream = new GameObject("Upscream").AddComponent<EnemyUpscreamAnim>();
-        upscream.enemy = Spawn.Enemy("Upscream", default);
+        upscream.enemy = Spawn.Enemy("Upscream");
         upscream.controller = upscream.gameObject.AddComponent<EnemyUpscream>();
         upscream.controller.targetPlayer = alice;
         upscream.AttackImpulse();
@@ -269,7 +269,7 @@ public class PlayerDamageTests
     {
         FloaterAttackLogic floater = new GameObject("Floater").AddComponent<FloaterAttackLogic>();
         floater.controller = floater.gameObject.AddComponent<EnemyFloater>();
-        floater.controller.enemy = Spawn.Enemy("Mentalist", default);
+        floater.controller.enemy = Spawn.Enemy("Mentalist");
         floater.PlayerTumble(alice);
         alice.tumble.ImpactHurtSet(2f, 50);
         alice.tumble.BreakImpact();
@@ -281,7 +281,7 @@ public class PlayerDamageTests
     {
         PlayerAvatar far = Spawn.Player("Bob", new Vector3(20, 0, 0));
         EnemyBang bang = new GameObject("Bang").AddComponent<EnemyBang>();
-        bang.enemy = Spawn.Enemy("Bang", default);
+        bang.enemy = Spawn.Enemy("Bang");
         bang.ExplodeRPC();
         far.playerHealth.Hurt(5, false);
         Assert.Equal([("Alice", "Bang", EntityDamagedType.TumbleHit, 50), ("Bob", "Unknown", EntityDamagedType.Unknown, 5)], Host.DamageEvents());
@@ -291,7 +291,7 @@ public class PlayerDamageTests
     public void AnEnemysHurtCollider_RecordsThatEnemy_ThenTheCrashThatFollowsOnce_ElseAHurtIsUnknown()
     {
         HurtCollider bite = new GameObject("Hurt Collider").AddComponent<HurtCollider>();
-        bite.enemyHost = Spawn.Enemy("Huntsman", default);
+        bite.enemyHost = Spawn.Enemy("Huntsman");
         bite.playerDamage = 25;
         alice.playerHealth.Hurt(5, false);
         bite.PlayerHurt(alice);
