@@ -52,7 +52,7 @@ static class Host
     public static string Plain(string text) => Regex.Replace(text, "<.*?>", "");
 
     public static (string, string, EntityDamagedType, int)[] DamageEvents() =>
-        Tracker.playerDamageEvent.Select(e => (e.playerDamaged, e.damageSourceEntityName, e.entityType, e.damageDone)).ToArray();
+        Tracker.playerDamageEvents.Select(e => (e.playerDamaged, e.damageSourceEntityName, e.entityType, e.damageDone)).ToArray();
 }
 
 public class PluginTests
@@ -110,8 +110,8 @@ public class PluginTests
         radio.BreakRPC(700, default, 1, true);
 
         Assert.Equal("Alice -$1,150\nBob -$250\nUnknown -$40\n", Host.Plain(Host.Plugin.ItemDamageStringShort));
-        Assert.Contains("Radio -$1,000 - DESTROYED", Host.Plain(Host.Plugin.ItemDamageStringDetaied["Alice"]));
-        Assert.DoesNotContain("DESTROYED", Host.Plugin.ItemDamageStringDetaied["Bob"]);
+        Assert.Contains("Radio -$1,000 - DESTROYED", Host.Plain(Host.Plugin.ItemDamageStringDetailed["Alice"]));
+        Assert.DoesNotContain("DESTROYED", Host.Plugin.ItemDamageStringDetailed["Bob"]);
     }
 
     [Fact]

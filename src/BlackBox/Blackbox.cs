@@ -23,7 +23,7 @@ public class Blackbox : BaseUnityPlugin
     public string PostRunStatString = "";
     public string ItemDamageStringShort = "";
     public bool updateShopMonitorFlag = false;
-    public Dictionary<string, string> ItemDamageStringDetaied = new Dictionary<string, string>();
+    public Dictionary<string, string> ItemDamageStringDetailed = new Dictionary<string, string>();
 
     //current player being displayed on the monitor
     public int currPlayerDisplayed = 0;
@@ -137,7 +137,7 @@ public class Blackbox : BaseUnityPlugin
     {
 
         ItemDamageStringShort = valueEventTracker.getStatsByPlayerValueLost();
-        ItemDamageStringDetaied = valueEventTracker.getDetailedStatsByValueLost();
+        ItemDamageStringDetailed = valueEventTracker.getDetailedStatsByValueLost();
         PostRunStatString = this.getPostRunStatString();
     }
   
@@ -171,12 +171,12 @@ public class Blackbox : BaseUnityPlugin
 
     public string getPlayerSpecificText()
     {
-        if(Instance.ItemDamageStringDetaied.Count == 0)
+        if(Instance.ItemDamageStringDetailed.Count == 0)
             return "";
-        if(currPlayerDisplayed >= 0 && currPlayerDisplayed < Instance.ItemDamageStringDetaied.Count)
+        if(currPlayerDisplayed >= 0 && currPlayerDisplayed < Instance.ItemDamageStringDetailed.Count)
         {
             
-            KeyValuePair<string, string> kvp = Instance.ItemDamageStringDetaied.ElementAt<KeyValuePair<string, string>>(currPlayerDisplayed);
+            KeyValuePair<string, string> kvp = Instance.ItemDamageStringDetailed.ElementAt<KeyValuePair<string, string>>(currPlayerDisplayed);
 
             string returnString = "<b>" + kvp.Key + "</b>:\n";
 
@@ -193,13 +193,13 @@ public class Blackbox : BaseUnityPlugin
 
     public void switchPlayerOnMonitor()
     {
-        if(Instance.ItemDamageStringDetaied.Count < 2)
+        if(Instance.ItemDamageStringDetailed.Count < 2)
         {
             currPlayerDisplayed = 0;
         }
         else
         {
-            currPlayerDisplayed = (currPlayerDisplayed + 1) % Instance.ItemDamageStringDetaied.Count;
+            currPlayerDisplayed = (currPlayerDisplayed + 1) % Instance.ItemDamageStringDetailed.Count;
         }
             
 
@@ -210,7 +210,7 @@ public class Blackbox : BaseUnityPlugin
         ValuableEventTracker tracker = valueEventTracker;
 
         string greenColor = "<color=#008000>";
-        string gldColor = "<color=#BA8E23>";
+        string goldColor = "<color=#BA8E23>";
         string redColor = "<color=#FF0000>";
         string closeColor = "</color>";
 
@@ -221,7 +221,7 @@ public class Blackbox : BaseUnityPlugin
         string runStatsString = "" +
             $"Extracted {greenColor}${totalDollarValueExtracted}{closeColor}({tracker.totalNumItemsExtracted} item(s)) / {greenColor}${totalDollarValueSpawned}{closeColor}({tracker.totalNumItems} item(s))\n" +
             $"Lost {redColor}${totalDollarValueLost}{closeColor} in value with {redColor}{tracker.itemsDestroyed}{closeColor} item(s) destroyed.\n" +
-            $"Discovered {gldColor}{tracker.itemsDiscovered}{closeColor} out of {gldColor}{tracker.totalNumItems}{closeColor} item(s).\n";
+            $"Discovered {goldColor}{tracker.itemsDiscovered}{closeColor} out of {goldColor}{tracker.totalNumItems}{closeColor} item(s).\n";
 
         return runStatsString;
     }
@@ -254,7 +254,7 @@ public static class BlackboxHelper
         return name;
     }
 
-    public static string getNameOfEnemey(Enemy enemy)
+    public static string getNameOfEnemy(Enemy enemy)
     {
         string enemyName = "";
         if (enemy.HasRigidbody)
@@ -280,7 +280,7 @@ public static class BlackboxHelper
 public class ValuableEventTracker
 {
     public List<ItemBreakEvent> itemBreakEvents = new List<ItemBreakEvent>();
-    public List<PlayerDamageEvent> playerDamageEvent = new List<PlayerDamageEvent>();
+    public List<PlayerDamageEvent> playerDamageEvents = new List<PlayerDamageEvent>();
     public Dictionary<PlayerTumble, string> impactHurtTracker = new Dictionary<PlayerTumble, string>();
     public List<ValuableObject> levelItems = new List<ValuableObject>();
  
@@ -305,7 +305,7 @@ public class ValuableEventTracker
         Blackbox.Logger.LogDebug("Resetting stats.");
         itemBreakEvents.Clear();
         impactHurtTracker.Clear();
-        playerDamageEvent.Clear();
+        playerDamageEvents.Clear();
         levelItems.Clear();
 
         totalValueSpawnedOnMap = 0;
@@ -321,7 +321,7 @@ public class ValuableEventTracker
 
         Blackbox.Instance.PostRunStatString = "";
         Blackbox.Instance.ItemDamageStringShort = "";
-        Blackbox.Instance.ItemDamageStringDetaied.Clear();
+        Blackbox.Instance.ItemDamageStringDetailed.Clear();
     }
 
     /// <summary>
@@ -467,11 +467,11 @@ public class ValuableEventTracker
             }
         }
 
-        var sortedPlayerDmgArr = playerNamesToValueSplit.OrderByDescending(pair => pair.Value).ToDictionary(pair => pair.Key, pair => pair.Value);
+        var sortedPlayerDamage = playerNamesToValueSplit.OrderByDescending(pair => pair.Value).ToDictionary(pair => pair.Key, pair => pair.Value);
 
 
         StringBuilder valueLostStr = new StringBuilder();
-        foreach (var item in sortedPlayerDmgArr)
+        foreach (var item in sortedPlayerDamage)
         {
             string value = SemiFunc.DollarGetString((int) Mathf.Round(item.Value));
             if (item.Key == "Unknown")
@@ -544,7 +544,7 @@ public class ValuableEventTracker
 
     }
 
-    #region imapcttracker
+    #region impact tracker
 
     /// <summary>
     /// Remembers which source caused the tumble impact of a player.
@@ -566,7 +566,7 @@ public class ValuableEventTracker
                                                             _damageSourceEntityName,
                                                             _entityType,
                                                             _damageDone);
-        playerDamageEvent.Add(newEvent);
+        playerDamageEvents.Add(newEvent);
     }
 
     public string getTargetCausedTumbleDamage(PlayerTumble target)

@@ -14,7 +14,7 @@ internal static class PhysGrabObjectImpactDetectorPatch
     //hook
     [HarmonyPrefix]
     [HarmonyPatch(nameof(PhysGrabObjectImpactDetector.BreakRPC))]
-    private static void Start_Prefix(PhysGrabObjectImpactDetector __instance, float valueLost, Vector3 _contactPoint, int breakLevel, bool _loseValue)
+    private static void BreakRPC_Prefix(PhysGrabObjectImpactDetector __instance, float valueLost, Vector3 _contactPoint, int breakLevel, bool _loseValue)
     {
         if (!SemiFunc.RunIsLevel()) return;
         if (!_loseValue) return;

@@ -14,7 +14,7 @@ internal static class PlayerHealthPatch
         ValuableEventTracker tracker = Blackbox.Instance.valueEventTracker;
         string playerName = __instance.playerAvatar.playerName;
         Enemy enemy = SemiFunc.EnemyGetFromIndex(enemyIndex);
-        string source = enemy ? BlackboxHelper.getNameOfEnemey(enemy) : tracker.getTargetCausedTumbleDamage(__instance.playerAvatar.tumble);
+        string source = enemy ? BlackboxHelper.getNameOfEnemy(enemy) : tracker.getTargetCausedTumbleDamage(__instance.playerAvatar.tumble);
         EntityDamagedType type = enemy ? EntityDamagedType.Enemy : source != "" ? EntityDamagedType.TumbleHit : EntityDamagedType.Unknown;
         if (source == "")
             source = "Unknown";
@@ -33,7 +33,7 @@ internal static class HurtColliderPatch
     private static void PlayerHurt_Postfix(HurtCollider __instance, PlayerAvatar _player)
     {
         if (!__instance.enemyHost) return;
-        Blackbox.Instance.valueEventTracker.addNewImpactSource(_player.tumble, BlackboxHelper.getNameOfEnemey(__instance.enemyHost));
+        Blackbox.Instance.valueEventTracker.addNewImpactSource(_player.tumble, BlackboxHelper.getNameOfEnemy(__instance.enemyHost));
     }
 }
 
@@ -45,7 +45,7 @@ internal static class EnemyBangPatch
     [HarmonyPatch(nameof(EnemyBang.ExplodeRPC))]
     private static void ExplodeRPC_Prefix(EnemyBang __instance)
     {
-        string enemyName = BlackboxHelper.getNameOfEnemey(__instance.enemy);
+        string enemyName = BlackboxHelper.getNameOfEnemy(__instance.enemy);
         foreach (PlayerAvatar player in SemiFunc.PlayerGetAllPlayerAvatarWithinRange(4f, __instance.transform.position))
         {
             Blackbox.Instance.valueEventTracker.addNewImpactSource(player.tumble, enemyName);
@@ -60,7 +60,7 @@ internal static class EnemyUpscreamAnimPatch
     [HarmonyPatch(nameof(EnemyUpscreamAnim.AttackImpulse))]
     private static void AttackImpulse_Postfix(EnemyUpscreamAnim __instance)
     {
-        Blackbox.Instance.valueEventTracker.addNewImpactSource(__instance.controller.targetPlayer.tumble, BlackboxHelper.getNameOfEnemey(__instance.enemy));
+        Blackbox.Instance.valueEventTracker.addNewImpactSource(__instance.controller.targetPlayer.tumble, BlackboxHelper.getNameOfEnemy(__instance.enemy));
     }
 }
 
@@ -71,6 +71,6 @@ internal static class FloaterAttackLogicPatch
     [HarmonyPatch(nameof(FloaterAttackLogic.PlayerTumble))]
     private static void PlayerTumble_Postfix(FloaterAttackLogic __instance, PlayerAvatar _player)
     {
-        Blackbox.Instance.valueEventTracker.addNewImpactSource(_player.tumble, BlackboxHelper.getNameOfEnemey(__instance.controller.enemy));
+        Blackbox.Instance.valueEventTracker.addNewImpactSource(_player.tumble, BlackboxHelper.getNameOfEnemy(__instance.controller.enemy));
     }
 }
