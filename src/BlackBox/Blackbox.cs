@@ -176,7 +176,7 @@ public class Blackbox : BaseUnityPlugin
         if(currPlayerDisplayed >= 0 && currPlayerDisplayed < Instance.ItemDamageStringDetailed.Count)
         {
             
-            KeyValuePair<string, string> kvp = Instance.ItemDamageStringDetailed.ElementAt<KeyValuePair<string, string>>(currPlayerDisplayed);
+            KeyValuePair<string, string> kvp = Instance.ItemDamageStringDetailed.ElementAt(currPlayerDisplayed);
 
             string returnString = "<b>" + kvp.Key + "</b>:\n";
 
@@ -367,7 +367,7 @@ public class ValuableEventTracker
         string valueObjectName = BlackboxHelper.getCleanedValuableObjectName(__instance.valuableObject.name);
 
         ItemBreakEvent breakEvent = new ItemBreakEvent(__instance.GetInstanceID(),
-            BlackboxHelper.getCleanedValuableObjectName(__instance.valuableObject.name),
+            valueObjectName,
 
             __instance.valuableObject.dollarValueOriginal,
 
@@ -484,8 +484,7 @@ public class ValuableEventTracker
             }
         }
 
-        string statsString = valueLostStr.ToString();
-        return statsString;
+        return valueLostStr.ToString();
 
     }
 

@@ -11,7 +11,6 @@ namespace Blackbox {
         // Start is called before the first frame update
         public void Start() {
             this.textObj = base.GetComponentInChildren<TextMeshProUGUI>();
-            PhotonView view = base.GetComponent<PhotonView>();
         }
 
         [PunRPC]

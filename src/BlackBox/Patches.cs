@@ -83,8 +83,7 @@ internal static class ValuableObjectPatch
     private static void DollarValueSetLogic_Postfix(ValuableObject __instance)
     {
         if (!SemiFunc.RunIsLevel()) return;
-        string name = __instance.name;
-        string objectName = BlackboxHelper.getCleanedValuableObjectName(name);
+        string objectName = BlackboxHelper.getCleanedValuableObjectName(__instance.name);
         Blackbox.Instance.valueEventTracker.addValuableObject(__instance);
         Blackbox.Logger.LogDebug($"Valuable item \"{objectName}\" spawned, worth ${__instance.dollarValueCurrent}.");
 
@@ -94,8 +93,7 @@ internal static class ValuableObjectPatch
     private static void DollarValueSetRPC_Postfix(ValuableObject __instance)
     {
         if (!SemiFunc.RunIsLevel()) return;
-        string name = __instance.name;
-        string objectName = BlackboxHelper.getCleanedValuableObjectName(name);
+        string objectName = BlackboxHelper.getCleanedValuableObjectName(__instance.name);
         Blackbox.Instance.valueEventTracker.addValuableObject(__instance);
         Blackbox.Logger.LogDebug($"Valuable item \"{objectName}\" spawned, worth ${__instance.dollarValueCurrent}.");
     }
@@ -106,8 +104,7 @@ internal static class ValuableObjectPatch
     [HarmonyPatch(nameof(ValuableObject.DiscoverRPC))]
     private static void DiscoverRPC_Prefix(ValuableObject __instance)
     {
-        string name = __instance.name;
-        string objectName = BlackboxHelper.getCleanedValuableObjectName(name);
+        string objectName = BlackboxHelper.getCleanedValuableObjectName(__instance.name);
         Blackbox.Instance.valueEventTracker.discoveredObjectEvent(__instance);
         Blackbox.Logger.LogDebug($"Valuable item \"{objectName}\" worth ${__instance.dollarValueCurrent} discovered.");
     }
