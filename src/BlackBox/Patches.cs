@@ -20,7 +20,7 @@ internal static class PhysGrabObjectImpactDetectorPatch
         if (!_loseValue) return;
         if (!__instance.valuableObject) return;
 
-        //if the items dollar value will get reduced below 15% of its original value, it will be considered broken and that threshold will be used for calulations
+        //if the items dollar value will get reduced below 15% of its original value, it will be considered broken and that threshold will be used for calculations
         if (__instance.valuableObject.dollarValueCurrent - valueLost < __instance.valuableObject.dollarValueOriginal * 0.15f)
         {
             Blackbox.Instance.addBreakEvent(__instance, __instance.valuableObject.dollarValueCurrent, true);
@@ -58,7 +58,7 @@ internal static class PhysGrabObjectPatch
             return;
 
 
-        //checks if object is non valueob if its destroyed instead of extracted
+        //checks if the valuable object is destroyed instead of extracted
         if (valueObj.dollarValueCurrent < valueObj.dollarValueOriginal * 0.15f)
         {
             Blackbox.Instance.valueEventTracker.valuableItemDestroyed(valueObj);
